@@ -19,6 +19,7 @@ public partial class Form1 : Form
   public const int WM_QUIT = 18;
   public Form1()
   {
+    this.InitializeComponent();
     this.processRunning = false;
     try
     {

@@ -1,0 +1,12 @@
+namespace MSUInstall;
+using System;
+using System.Windows.Forms;
+
+static class Program
+{
+  [STAThread]
+  static void Main()
+  {
+    Application.Run(new Form1());
+  }
+}
