@@ -41,7 +41,7 @@ public class Form1Tests
   [Fact]
   public void SessionEndGoesOnOnceThePackageHasRun()
   {
-    Form1 form = this.Start("Dell Inc.");
+    Form1 form = this.Start("Dell Inc."); // not disposed: its WM_DESTROY would end the test host
     object[] message = { Message.Create(form.Handle, Form1.WM_QUERYENDSESSION, IntPtr.Zero, IntPtr.Zero) };
     MethodInfo wndProc = typeof(Form1).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
     // A timed wait, so that a session end held after the package has run fails instead of hanging.
