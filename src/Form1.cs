@@ -43,6 +43,7 @@ public partial class Form1 : Form
     }
     catch
     {
+      this.processRunning = false;
     }
   }
 
