@@ -52,19 +52,19 @@ public partial class Form1 : Form
   {
     switch (m.Msg)
     {
-      // 2, 18 and 22 are WM_DESTROY, WM_QUIT and WM_ENDSESSION; after waiting, the process exits,
+      // After waiting, the process exits,
       // so base.WndProc never sees these.
-      case 2:
-      case 18:
-      case 22:
+      case WM_DESTROY:
+      case WM_QUIT:
+      case WM_ENDSESSION:
         while (this.processRunning)
           Thread.Sleep(200);
         m.Result = (nint) 0;
         Environment.Exit(0);
         break;
-      // 17 is WM_QUERYENDSESSION; blocking here until the package exits holds off shutdown or
+      // Blocking here until the package exits holds off shutdown or
       // logoff, and a result of 1 then lets it proceed.
-      case 17:
+      case WM_QUERYENDSESSION:
         while (this.processRunning)
           Thread.Sleep(200);
         m.Result = (nint) 1;
