@@ -121,7 +121,7 @@ public partial class Form1 : Form
     }
     // FileMode.Create overwrites any earlier copy.
     FileStream output = new FileStream(folderPath + "\\" + name, FileMode.Create);
-    BinaryWriter binaryWriter = new BinaryWriter((Stream) output);
+    BinaryWriter binaryWriter = new BinaryWriter(output);
     binaryReader.BaseStream.Position = 0L;
     byte[] buffer;
     do
