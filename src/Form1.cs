@@ -75,7 +75,7 @@ public partial class Form1 : Form
 
   private bool DellComputer()
   {
-    string str = "";
+    string manufacturer = "";
     try
     {
       ManagementObjectCollection instances = new ManagementClass("\\root\\cimv2:Win32_ComputerSystem").GetInstances(new EnumerationOptions()
@@ -83,14 +83,14 @@ public partial class Form1 : Form
         EnumerateDeep = true
       });
       foreach (ManagementObject manageObj in instances)
-        str = (string) manageObj.Properties["Manufacturer"].Value;
+        manufacturer = (string) manageObj.Properties["Manufacturer"].Value;
     }
     catch
     {
     }
     // The string stays empty if the WMI query fails or returns no rows, so nothing installs; with
     // several rows, the last one wins.
-    return str.ToUpper().IndexOf("DELL") > -1;
+    return manufacturer.ToUpper().IndexOf("DELL") > -1;
   }
 
   private bool is64Process()
