@@ -93,7 +93,7 @@ public partial class Form1 : Form
     return manufacturer.ToUpper().IndexOf("DELL") > -1;
   }
 
-  private bool is64Process()
+  private bool isWow64Process()
   {
     Process currentProcess = Process.GetCurrentProcess();
     bool Wow64Process = false;
@@ -107,7 +107,7 @@ public partial class Form1 : Form
   {
     System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
     string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-    string name = this.is64Process() ? "Windows6.0-KB942567-x64.msu" : "Windows6.0-KB942567-x86.msu";
+    string name = this.isWow64Process() ? "Windows6.0-KB942567-x64.msu" : "Windows6.0-KB942567-x86.msu";
     BinaryReader binaryReader;
     try
     {
