@@ -95,10 +95,9 @@ public partial class Form1 : Form
 
   private bool isWow64Process()
   {
-    Process currentProcess = Process.GetCurrentProcess();
     bool Wow64Process = false;
     // True only when this process runs under WOW64; if the call fails, the x86 package is used.
-    if (Form1.Win32API.IsWow64Process(currentProcess.Handle, ref Wow64Process))
+    if (Win32API.IsWow64Process(Process.GetCurrentProcess().Handle, ref Wow64Process))
       return Wow64Process;
     return false;
   }
